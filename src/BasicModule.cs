@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Teltarex.VsIde.AvrStudio.Utils;
 
 namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 {
