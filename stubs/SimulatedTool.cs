@@ -36,11 +36,15 @@ namespace Teltarex.Studio.Services
 
         public string GenericStringCommand(string command, out IStatus status)
         {
+            if (!Connected)
+            {
+                status = new Status($"{Name} is not connected");
+                return null;
+            }
+
             var words = command.Split(' ');
             string reply = null;
-            if (!Connected)
-                reply = null;
-            else if (command == (PicKit4 ? "get_pickit4_info" : "get_mbed_info"))
+            if (command == (PicKit4 ? "get_pickit4_info" : "get_mbed_info"))
                 reply = JsonSerializer.Serialize(PicKit4
                     ? new Dictionary<string, long> { ["zalsarel_id"] = MakerId, ["pickit4_id"] = ToolId, ["pickit4_mode"] = Mode }
                     : new Dictionary<string, long> { ["teltarex_id"] = MakerId, ["mbed_id"] = ToolId, ["mbed_mode"] = Mode, ["mbed_mode_persistent"] = Persistent });
@@ -51,7 +55,7 @@ namespace Teltarex.Studio.Services
                 Persistent = PicKit4 ? Persistent : args["persist"];
                 reply = string.Empty;
             }
-            status = reply != null ? new Status() : new Status(Connected ? $"{Name}: unknown command '{command}'" : $"{Name} is not connected");
+            status = reply != null ? new Status() : new Status($"{Name}: unknown command '{command}'");
             return reply;
         }
     }
