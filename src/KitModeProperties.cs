@@ -89,10 +89,10 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
         {
             status = null;
             // Refreshes the cached mode first so the comparison below does not rely on stale data
-            // from before an earlier switch.
+            // from before an earlier switch; when the read fails the mode is unknown and the switch is sent.
             if (!Valid)
                 ReadAndParseProperties();
-            if (Mode == newMode)
+            if (Valid && Mode == newMode)
                 return false;
             else if (!this.CanSwitchMode)
                 return false;

@@ -56,7 +56,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
             status = null;
             if (!Valid)
                 ReadAndParseProperties();
-            if (ModePicKit == newMode)
+            if (Valid && ModePicKit == newMode)
                 return false;
             else
             {

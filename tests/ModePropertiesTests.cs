@@ -51,6 +51,10 @@ namespace Tests
             Assert.Equal(2, kit.Mode);
             Assert.Equal(1, kit.Persistent);
             Assert.False(props.SwitchMode(KitMode.DGI, true, out status));
+
+            kit.Plugged = false;
+            Assert.True(new KitModeProperties(kit.Sdk, () => kit).SwitchMode(KitMode.Auto, true, out status));
+            Assert.False(status.IsOk());
         }
 
         [Fact]
@@ -118,6 +122,10 @@ namespace Tests
             Assert.True(props.SwitchMode(PicKitMode.Edbg, out var status));
             Assert.True(status.IsOk());
             Assert.Equal(1, picKit.Mode);
+
+            picKit.Plugged = false;
+            Assert.True(new PicKitModeProperties(picKit.Sdk, () => picKit).SwitchMode(PicKitMode.Script, out status));
+            Assert.False(status.IsOk());
 
             picKit.WebPage = null;
             Assert.ThrowsAny<System.Exception>(() => props.GetPicKit4Uri());
