@@ -33,7 +33,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 
         public virtual string Path
         {
-            get { return (string)properties.GetValueOrDefault(pathPropName, (object)string.Empty); }
+            get { return (string)properties.GetValueOrDefault(pathPropName, string.Empty); }
             set
             {
                 PropertyUpdater(properties, pathPropName, value, string.Empty);
@@ -42,7 +42,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 
         public virtual String MemoryType
         {
-            get { return (string)properties.GetValueOrDefault(memoryTypePropName, (object)string.Empty); }
+            get { return (string)properties.GetValueOrDefault(memoryTypePropName, string.Empty); }
             set
             {
                 PropertyUpdater(properties, memoryTypePropName, value, string.Empty);
@@ -53,7 +53,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
         {
             // Only the stored value 2 counts as debug-only; any other erase rule number reads as
             // false, and a stored value that is not an int makes the cast throw.
-            get { return (int)properties.GetValueOrDefault(debugOnlyPropName, (object)0) == 2; }
+            get { return (int)properties.GetValueOrDefault(debugOnlyPropName, 0) == 2; }
             set
             {
                 PropertyUpdater(properties, debugOnlyPropName, value ? 2 : 0, 0);
@@ -65,7 +65,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
         /// </summary>
         public virtual UInt64 WriteOffset
         {
-            get { return (UInt64)properties.GetValueOrDefault(addressSpaceOffset, (object)0UL); }
+            get { return (UInt64)properties.GetValueOrDefault(addressSpaceOffset, 0UL); }
             set
             {
                 PropertyUpdater(properties, addressSpaceOffset, value, 0UL);
@@ -84,7 +84,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 
         public static void ParseIfString(Dictionary<string, object> props, string key, Func<string, object> parser)
         {
-            if (props?.GetValueOrDefault(key, (object)null) is string)
+            if (props?.GetValueOrDefault(key, null) is string)
                 props[key] = parser(props[key] as string);
         }
 
@@ -94,7 +94,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
         /// </summary>
         static void PropertyUpdater<T1>(Dictionary<string, object> props, string key, T1 value, T1 disabledValue)
         {
-            if (!((T1)value).Equals((T1)disabledValue))
+            if (!value.Equals(disabledValue))
                 props[key] = value;
             else if (props.ContainsKey(key))
                 props.Remove(key);
