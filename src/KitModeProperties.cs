@@ -3,7 +3,6 @@ using Teltarex.VsIde.AvrStudio.Services.TargetService.TCF.Protocol;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Text;
 
 namespace Teltarex.VsIde.AvrStudio.Services.TargetService
@@ -105,8 +104,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 
         public bool SwithcMode(KitMode newMode, bool persist)
         {
-            IStatus dummyStatus;
-            return SwitchMode(newMode, persist, out dummyStatus);
+            return SwitchMode(newMode, persist, out _);
         }
 
         public bool CanSwitchMode => KnownTool().IsOnUsbList;
@@ -126,7 +124,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 
             // The mode is sent as its enum number, so the KitMode order must match the numbers
             // ParseMbedMode reads back.
-            string result = KnownTool().ToolContext.GenericStringCommand($"set_mbed_kit_state mode={(int)newMode} persist={(persist ? 1 : 0)}", out status);
+            KnownTool().ToolContext.GenericStringCommand($"set_mbed_kit_state mode={(int)newMode} persist={(persist ? 1 : 0)}", out status);
             Tool.Disconnect();
         }
 
@@ -143,8 +141,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
             try
             {
                 this.Tool.Connect();
-                IStatus status;
-                string np = KnownTool().ToolContext.GenericStringCommand("get_mbed_info", out status);
+                string np = KnownTool().ToolContext.GenericStringCommand("get_mbed_info", out _);
                 if (null == np)
                     return;
 

@@ -1,6 +1,5 @@
 using Teltarex.Studio.Services;
 using Teltarex.VsIde.AvrStudio.Services.TargetService.TCF.Protocol;
-using Teltarex.VsIde.AvrStudio.Services.TargetService.TCF.Services;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -67,8 +66,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 
         public bool SwitchMode(PicKitMode newMode)
         {
-            IStatus dummyStatus;
-            return SwitchMode(newMode, out dummyStatus);
+            return SwitchMode(newMode, out _);
         }
 
         public void SwitchModeAction(PicKitMode newMode, out IStatus status)
@@ -85,7 +83,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
 
             // The mode goes out as its enum number, so Script and Edbg must keep the order
             // ParsePickit4Mode reads back.
-            string result = KnownTool().ToolContext.GenericStringCommand($"set_pickit4_state mode={(int)newMode}", out status);
+            KnownTool().ToolContext.GenericStringCommand($"set_pickit4_state mode={(int)newMode}", out status);
             Tool.Disconnect();
         }
 
@@ -105,8 +103,7 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
             try
             {
                 this.Tool.Connect();
-                IStatus status;
-                string np = KnownTool().ToolContext.GenericStringCommand("get_pickit4_info", out status);
+                string np = KnownTool().ToolContext.GenericStringCommand("get_pickit4_info", out _);
                 // When the command gives no reply, Valid stays false and the next SwitchMode reads
                 // again.
                 if (null == np)
