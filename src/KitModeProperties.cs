@@ -26,10 +26,10 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
         }
 
 
-        public KitModeProperties(ToolSDK t, Func<IKnownTool> c)
+        public KitModeProperties(ToolSDK tool, Func<IKnownTool> knownTool)
         {
-            Tool = t;
-            KnownTool = c;
+            Tool = tool;
+            KnownTool = knownTool;
             Valid = false;
             ReadAndParseProperties();
         }
@@ -141,15 +141,15 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
             try
             {
                 this.Tool.Connect();
-                string np = KnownTool().ToolContext.GenericStringCommand("get_mbed_info", out _);
-                if (null == np)
+                string reply = KnownTool().ToolContext.GenericStringCommand("get_mbed_info", out _);
+                if (null == reply)
                     return;
 
                 // ensure string terminayed "\0"
-                np = np + '\0';
+                reply = reply + '\0';
 
                 // Parse
-                var dict = (JSON.ParseSequence(Encoding.Default.GetBytes(np)))[0] as Dictionary<string, object>;
+                var dict = (JSON.ParseSequence(Encoding.Default.GetBytes(reply)))[0] as Dictionary<string, object>;
                 // A null reply or non-object first element leaves Valid false, and the finally
                 // block still disconnects.
                 if (null == dict)

@@ -17,10 +17,10 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
             Edbg
         }
 
-        public PicKitModeProperties(ToolSDK t, Func<IKnownTool> c)
+        public PicKitModeProperties(ToolSDK tool, Func<IKnownTool> knownTool)
         {
-            Tool = t;
-            KnownTool = c;
+            Tool = tool;
+            KnownTool = knownTool;
             Valid = false;
             ReadAndParseProperties();
         }
@@ -103,17 +103,17 @@ namespace Teltarex.VsIde.AvrStudio.Services.TargetService
             try
             {
                 this.Tool.Connect();
-                string np = KnownTool().ToolContext.GenericStringCommand("get_pickit4_info", out _);
+                string reply = KnownTool().ToolContext.GenericStringCommand("get_pickit4_info", out _);
                 // When the command gives no reply, Valid stays false and the next SwitchMode reads
                 // again.
-                if (null == np)
+                if (null == reply)
                     return;
 
                 // ensure string terminayed "\0"
-                np = np + '\0';
+                reply = reply + '\0';
 
                 // Parse
-                var dict = (JSON.ParseSequence(Encoding.Default.GetBytes(np)))[0] as Dictionary<string, object>;
+                var dict = (JSON.ParseSequence(Encoding.Default.GetBytes(reply)))[0] as Dictionary<string, object>;
                 if (null == dict)
                     return;
 
